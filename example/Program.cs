@@ -19,8 +19,8 @@ PhotonServer.JoinRoom(1);
 Player other = PhotonServer.Enter(2);
 var lights = new Dictionary<string, FlashlightController>
 {
-    ["My flashlight"] = Flashlight(PhotonNetwork.LocalPlayer, true, new Vector3(0f, 0f, 0f)),
-    ["Player #2's flashlight"] = Flashlight(other, false, new Vector3(200f, 0f, 0f)),
+    ["My flashlight"] = Flashlight(PhotonNetwork.LocalPlayer, new Vector3(0f, 0f, 0f)),
+    ["Player #2's flashlight"] = Flashlight(other, new Vector3(200f, 0f, 0f)),
 };
 var shown = new Dictionary<string, string>();
 float clock = 0f;
@@ -61,17 +61,19 @@ void Run(float seconds, KeyCode key = KeyCode.None)
             shown[name] = now;
         }
         for (; printed < PhotonServer.Sent.Count; printed++)
-            Console.WriteLine($"{clock,5:F2} s  sent event {PhotonServer.Sent[printed].Code} to {PhotonServer.Sent[printed].Receivers}: "
-                + string.Join(", ", (object[])PhotonServer.Sent[printed].Data));
+        {
+            var (code, data, to) = PhotonServer.Sent[printed];
+            Console.WriteLine($"{clock,5:F2} s  sent event {code} to {to}: " + string.Join(", ", (object[])data));
+        }
     }
 }
 
-FlashlightController Flashlight(Player owner, bool isLocal, Vector3 position)
+FlashlightController Flashlight(Player owner, Vector3 position)
 {
     var go = new GameObject("Player #" + owner.ActorNumber);
     go.transform.position = position;
     var avatar = go.AddComponent<PlayerAvatar>();
-    avatar.isLocal = isLocal;
+    avatar.isLocal = owner == PhotonNetwork.LocalPlayer;
     avatar.photonView = go.AddComponent<PhotonView>();
     avatar.photonView.Owner = owner;
     var fc = go.AddComponent<FlashlightController>();
