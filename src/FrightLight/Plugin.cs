@@ -7,6 +7,7 @@
  */
 using BepInEx;
 using BepInEx.Configuration;
+using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 
@@ -23,7 +24,7 @@ namespace FrightLight
         /// Set once in Awake; the other classes write their messages through the static Log.
         /// </summary>
         internal static Plugin Instance;
-        internal static global::BepInEx.Logging.ManualLogSource Log;
+        internal static ManualLogSource Log;
 
         /// <summary>
         /// These entries stay null until Awake has bound them, so nothing may read them earlier.
